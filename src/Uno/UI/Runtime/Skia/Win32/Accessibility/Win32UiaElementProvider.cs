@@ -549,7 +549,7 @@ internal sealed class Win32UiaElementProvider :
 
     private IRawElementProviderFragment? GetParent()
     {
-        if (VisualTreeHelper.GetParent(_element) is not UIElement parent)
+        if (GetExposedParent(_element) is not UIElement parent)
         {
             return null;
         }
@@ -568,17 +568,32 @@ internal sealed class Win32UiaElementProvider :
     }
 
     /// <summary>
+    /// The visual parent, past the Raw-view wrappers that GetAcceptableChildren looks through, so
+    /// parent and siblings agree with the list the element was found in.
+    /// </summary>
+    private static UIElement? GetExposedParent(UIElement element)
+    {
+        var parent = VisualTreeHelper.GetParent(element) as UIElement;
+        while (parent is not null && AutomationProperties.GetAccessibilityView(parent) == AccessibilityView.Raw)
+        {
+            parent = VisualTreeHelper.GetParent(parent) as UIElement;
+        }
+
+        return parent;
+    }
+
+    /// <summary>
     /// Returns the next acceptable sibling's provider, or null.
     /// </summary>
     private IRawElementProviderFragment? GetNextSibling()
     {
-        if (VisualTreeHelper.GetParent(_element) is not UIElement parent)
+        if (GetExposedParent(_element) is not UIElement parent)
         {
             return null;
         }
 
         var siblings = GetAcceptableChildren(parent);
-        // Siblings come from the visual parent's filtered list. If this element is not in that
+        // Siblings come from the exposed parent's filtered list. If this element is not in that
         // list, IndexOf returns -1 and no sibling is reported.
         var index = siblings.IndexOf(_element);
         // Example: with three siblings and index 2, 2 < 3 - 1 fails, so the last sibling has no
@@ -593,7 +608,7 @@ internal sealed class Win32UiaElementProvider :
     /// </summary>
     private IRawElementProviderFragment? GetPreviousSibling()
     {
-        if (VisualTreeHelper.GetParent(_element) is not UIElement parent)
+        if (GetExposedParent(_element) is not UIElement parent)
         {
             return null;
         }

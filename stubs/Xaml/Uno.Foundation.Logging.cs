@@ -1,0 +1,28 @@
+// Stand-in for the UI framework's logging: debug lines go to standard error while the static
+// switch is on.
+namespace Uno.Foundation.Logging;
+
+public sealed class Logger
+{
+    private readonly string _category;
+
+    internal Logger(string category) => _category = category;
+
+    /// <summary>Off by default, as debug logging is.</summary>
+    public static bool DebugEnabled { get; set; }
+
+    public bool IsDebugEnabled() => DebugEnabled;
+
+    public void Debug(string message)
+    {
+        if (DebugEnabled)
+        {
+            System.Console.Error.WriteLine($"DEBUG {_category}: {message}");
+        }
+    }
+}
+
+public static class LogExtensions
+{
+    public static Logger Log(this object instance) => new(instance.GetType().FullName!);
+}
