@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace System.Windows.Automation.Provider;
 
-public enum ProviderOptions { ClientSideProvider = 1, ServerSideProvider = 2, NonClientAreaProvider = 4 }
+public enum ProviderOptions { ClientSideProvider = 1, ServerSideProvider = 2 }
 
 public enum NavigateDirection { Parent, NextSibling, PreviousSibling, FirstChild, LastChild }
 

@@ -13,7 +13,13 @@ public sealed class DispatcherQueue
     private static DispatcherQueue? _current;
 
     private readonly BlockingCollection<DispatcherQueueHandler> _work = new();
-    private Thread? _thread;
+    private readonly Thread _thread;
+
+    internal DispatcherQueue()
+    {
+        _thread = new Thread(Run) { IsBackground = true };
+        _thread.Start();
+    }
 
     public bool HasThreadAccess => Thread.CurrentThread == _thread;
 
@@ -21,19 +27,13 @@ public sealed class DispatcherQueue
 
     public bool TryEnqueue(DispatcherQueueHandler callback) => _work.TryAdd(callback);
 
-    internal void Run()
+    private void Run()
     {
         _current = this;
         foreach (var callback in _work.GetConsumingEnumerable())
         {
             callback();
         }
-    }
-
-    internal void Start()
-    {
-        _thread = new Thread(Run) { IsBackground = true };
-        _thread.Start();
     }
 }
 
@@ -43,10 +43,5 @@ public sealed class DispatcherQueueController
 
     public DispatcherQueue DispatcherQueue { get; }
 
-    public static DispatcherQueueController CreateOnDedicatedThread()
-    {
-        var queue = new DispatcherQueue();
-        queue.Start();
-        return new DispatcherQueueController(queue);
-    }
+    public static DispatcherQueueController CreateOnDedicatedThread() => new(new DispatcherQueue());
 }

@@ -161,7 +161,7 @@ public sealed class ItemCollection : Collection<object>
     }
 }
 
-/// <summary>Shows each item in a container of its own, stacked from the top.</summary>
+/// <summary>Shows each item in a container of its own, as wide as the control and stacked from the top.</summary>
 public class ItemsControl : Control
 {
     private readonly List<ContentControl> _containers = new();
@@ -201,6 +201,7 @@ public class ItemsControl : Control
         double top = 0;
         foreach (var container in _containers)
         {
+            container.Width = Width;
             container.Arrange();
             container.Top = top;
             top += container.ActualHeight;

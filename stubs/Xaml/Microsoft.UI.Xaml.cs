@@ -39,7 +39,6 @@ public class DependencyObject
 public class UIElement : DependencyObject
 {
     private AutomationPeer? _peer;
-    private bool _peerCreated;
 
     public Visibility Visibility { get; set; }
 
@@ -59,13 +58,7 @@ public class UIElement : DependencyObject
     public AutomationPeer? GetOrCreateAutomationPeer()
     {
         VerifyAccess();
-        if (!_peerCreated)
-        {
-            _peer = OnCreateAutomationPeer();
-            _peerCreated = true;
-        }
-
-        return _peer;
+        return _peer ??= OnCreateAutomationPeer();
     }
 
     /// <summary>Panels and plain elements have no peer; controls create theirs.</summary>

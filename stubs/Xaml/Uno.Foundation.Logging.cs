@@ -4,10 +4,6 @@ namespace Uno.Foundation.Logging;
 
 public sealed class Logger
 {
-    private readonly string _category;
-
-    internal Logger(string category) => _category = category;
-
     /// <summary>Off by default, as debug logging is.</summary>
     public static bool DebugEnabled { get; set; }
 
@@ -17,12 +13,12 @@ public sealed class Logger
     {
         if (DebugEnabled)
         {
-            System.Console.Error.WriteLine($"DEBUG {_category}: {message}");
+            System.Console.Error.WriteLine("DEBUG " + message);
         }
     }
 }
 
 public static class LogExtensions
 {
-    public static Logger Log(this object instance) => new(instance.GetType().FullName!);
+    public static Logger Log(this object instance) => new();
 }

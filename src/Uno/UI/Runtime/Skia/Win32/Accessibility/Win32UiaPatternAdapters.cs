@@ -29,15 +29,15 @@ internal static class Win32UiaPatternAdapters
         var target = new Target(windowWrapper, element);
         return (patternId, winUiPattern) switch
         {
-            (10000, WinUI.IInvokeProvider pattern) => new InvokeAdapter(pattern, target), // UIA_InvokePatternId
-            (10001, WinUI.ISelectionProvider pattern) => new SelectionAdapter(pattern, target), // UIA_SelectionPatternId
-            (10002, WinUI.IValueProvider pattern) => new ValueAdapter(pattern, target), // UIA_ValuePatternId
-            (10003, WinUI.IRangeValueProvider pattern) => new RangeValueAdapter(pattern, target), // UIA_RangeValuePatternId
-            (10004, WinUI.IScrollProvider pattern) => new ScrollAdapter(pattern, target), // UIA_ScrollPatternId
-            (10005, WinUI.IExpandCollapseProvider pattern) => new ExpandCollapseAdapter(pattern, target), // UIA_ExpandCollapsePatternId
-            (10010, WinUI.ISelectionItemProvider pattern) => new SelectionItemAdapter(pattern, target), // UIA_SelectionItemPatternId
-            (10015, WinUI.IToggleProvider pattern) => new ToggleAdapter(pattern, target), // UIA_TogglePatternId
-            (10017, WinUI.IScrollItemProvider pattern) => new ScrollItemAdapter(pattern, target), // UIA_ScrollItemPatternId
+            (10000, WinUI.IInvokeProvider pattern) => new InvokeAdapter(pattern, target),
+            (10001, WinUI.ISelectionProvider pattern) => new SelectionAdapter(pattern, target),
+            (10002, WinUI.IValueProvider pattern) => new ValueAdapter(pattern, target),
+            (10003, WinUI.IRangeValueProvider pattern) => new RangeValueAdapter(pattern, target),
+            (10004, WinUI.IScrollProvider pattern) => new ScrollAdapter(pattern, target),
+            (10005, WinUI.IExpandCollapseProvider pattern) => new ExpandCollapseAdapter(pattern, target),
+            (10010, WinUI.ISelectionItemProvider pattern) => new SelectionItemAdapter(pattern, target),
+            (10015, WinUI.IToggleProvider pattern) => new ToggleAdapter(pattern, target),
+            (10017, WinUI.IScrollItemProvider pattern) => new ScrollItemAdapter(pattern, target),
             _ => null
         };
     }
@@ -77,9 +77,7 @@ internal static class Win32UiaPatternAdapters
         return result;
     }
 
-    /// <summary>
-    /// The window and element a pattern belongs to; every call reaches the pattern through it.
-    /// </summary>
+    // The window and element a pattern belongs to; every call reaches the pattern through it.
     private sealed class Target(Win32WindowWrapper windowWrapper, UIElement element)
     {
         public T Get<T>(Func<T> read) => OnUiThread(element, read);
@@ -107,9 +105,7 @@ internal static class Win32UiaPatternAdapters
         }
     }
 
-    /// <summary>
-    /// Peers alone may turn a WinUI provider back into its peer.
-    /// </summary>
+    // Only a peer may turn a WinUI provider back into its peer.
     private sealed class PeerAccess : AutomationPeer
     {
         private static readonly PeerAccess _instance = new();
