@@ -29,9 +29,9 @@ public sealed class ControlType
 
     public int Id { get; }
 
-    public static readonly ControlType Button = new(50000), CheckBox = new(50002), ComboBox = new(50003),
+    public static readonly ControlType Button = new(50000), Calendar = new(50001), CheckBox = new(50002), ComboBox = new(50003),
         Edit = new(50004), Hyperlink = new(50005), Image = new(50006), ListItem = new(50007),
-        List = new(50008), Menu = new(50009), MenuItem = new(50011), ProgressBar = new(50012),
+        List = new(50008), Menu = new(50009), MenuBar = new(50010), MenuItem = new(50011), ProgressBar = new(50012),
         RadioButton = new(50013), ScrollBar = new(50014), Slider = new(50015), Spinner = new(50016),
         StatusBar = new(50017), Tab = new(50018), TabItem = new(50019), Text = new(50020),
         ToolBar = new(50021), ToolTip = new(50022), Tree = new(50023), TreeItem = new(50024),

@@ -19,7 +19,7 @@ public enum PatternInterface
 
 public enum AutomationControlType
 {
-    Button, CheckBox, ComboBox, Edit, Hyperlink, Image, ListItem, List, Menu, MenuItem, ProgressBar,
+    Button, Calendar, CheckBox, ComboBox, Edit, Hyperlink, Image, ListItem, List, Menu, MenuBar, MenuItem, ProgressBar,
     RadioButton, ScrollBar, Slider, Spinner, StatusBar, Tab, TabItem, Text, ToolBar, ToolTip, Tree,
     TreeItem, Custom, Group, Thumb, DataGrid, DataItem, Document, SplitButton, Window, Pane, Header,
     HeaderItem, Table, TitleBar, Separator, SemanticZoom,

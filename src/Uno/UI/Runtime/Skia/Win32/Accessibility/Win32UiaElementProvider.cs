@@ -946,6 +946,7 @@ internal sealed class Win32UiaElementProvider :
     private static int MapToSystemControlType(AutomationControlType controlType) => controlType switch
     {
         AutomationControlType.Button => SysAutomation.ControlType.Button.Id,
+        AutomationControlType.Calendar => SysAutomation.ControlType.Calendar.Id,
         AutomationControlType.CheckBox => SysAutomation.ControlType.CheckBox.Id,
         AutomationControlType.ComboBox => SysAutomation.ControlType.ComboBox.Id,
         AutomationControlType.Edit => SysAutomation.ControlType.Edit.Id,
@@ -954,6 +955,7 @@ internal sealed class Win32UiaElementProvider :
         AutomationControlType.ListItem => SysAutomation.ControlType.ListItem.Id,
         AutomationControlType.List => SysAutomation.ControlType.List.Id,
         AutomationControlType.Menu => SysAutomation.ControlType.Menu.Id,
+        AutomationControlType.MenuBar => SysAutomation.ControlType.MenuBar.Id,
         AutomationControlType.MenuItem => SysAutomation.ControlType.MenuItem.Id,
         AutomationControlType.ProgressBar => SysAutomation.ControlType.ProgressBar.Id,
         AutomationControlType.RadioButton => SysAutomation.ControlType.RadioButton.Id,
