@@ -151,7 +151,6 @@ internal sealed class Win32UiaElementProvider :
             return null;
         }
 
-        Microsoft.UI.Xaml.Automation.Peers.AutomationControlType controlType;
         // Every property below needs a peer. Without one, only ControlType gets a value (Custom)
         // and everything else is null.
         if (peer == null)
@@ -167,8 +166,7 @@ internal sealed class Win32UiaElementProvider :
 
         if (propertyId == SysAutomation.AutomationElementIdentifiers.ControlTypeProperty.Id)
         {
-            controlType = peer.GetAutomationControlType();
-            return MapToSystemControlType(controlType);
+            return MapToSystemControlType(peer.GetAutomationControlType());
         }
 
         if (propertyId == SysAutomation.AutomationElementIdentifiers.ClassNameProperty.Id)
@@ -781,7 +779,7 @@ internal sealed class Win32UiaElementProvider :
     internal static bool ChildIsAcceptable(UIElement element)
     {
         // ElementStub is a placeholder that hasn't materialized yet; no accessible content.
-        if (element is Microsoft.UI.Xaml.ElementStub)
+        if (element is ElementStub)
         {
             return false;
         }
@@ -793,7 +791,7 @@ internal sealed class Win32UiaElementProvider :
         }
 
         // Closed popups are not part of the UIA tree.
-        if (element is Microsoft.UI.Xaml.Controls.Primitives.Popup popup && !popup.IsOpen)
+        if (element is Popup popup && !popup.IsOpen)
         {
             return false;
         }
@@ -880,10 +878,10 @@ internal sealed class Win32UiaElementProvider :
             // 40x30 element give the screen rect (115, 80, 60, 45). Position and size are both
             // scaled, so they are in the same units as the ClientToScreen origin.
             return new Rect(
-                clientOrigin.X +  rootPoint.X * scale,
-                clientOrigin.Y +  rootPoint.Y * scale,
-                (double)width * scale,
-                (double)height * scale);
+                clientOrigin.X + rootPoint.X * scale,
+                clientOrigin.Y + rootPoint.Y * scale,
+                width * scale,
+                height * scale);
         }
         catch
         {

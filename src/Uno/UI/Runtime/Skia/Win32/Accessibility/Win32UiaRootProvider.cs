@@ -117,5 +117,4 @@ internal sealed class Win32UiaRootProvider : IRawElementProviderFragmentRoot
                 ? new Win32UiaElementProvider(_windowWrapper, focused)
                 : null);
     }
-
 }
